@@ -1,0 +1,69 @@
+using System;
+using FTDIUSB;
+
+namespace AVR_Programmer
+{
+    class UpdateCOM
+    {
+        private static readonly object padlock = new object();
+        private static volatile UpdateCOM instance = null;
+
+        private static string strUsedPort = string.Empty;
+        static FTDIClass USBConnect = FTDIClass.Instance;
+
+        public static UpdateCOM getInstance()
+        {
+            if (instance == null)
+                lock (padlock)
+                    if (instance == null)
+                        instance = new UpdateCOM();
+            return instance;
+        }
+        private UpdateCOM()
+        {
+        }
+
+        /// <summary>
+        /// Port open errors are only printed, and the read handler is still attached, so a failed
+        /// open leaves the caller polling with no replies.
+        /// </summary>
+        public static void Connect(string strPort, uint baudrate)
+        {
+            // Initialize the device
+            try
+            {
+                USBConnect.OpenDevice(strPort);
+                USBConnect.setDeviceValues(baudrate, 8, 0, 0, 0, true);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+            }
+            // Each call adds another handler, so calling Connect twice would pass every received
+            // buffer to Check_Protocol twice.
+            USBConnect.OnRead += new FTDIClass.OnReadEventHandler(BTCOM_OnSerPortDataReceived);
+        }
+
+        public static void DisConnect()
+        {
+            USBConnect.CloseDevice();
+        }
+
+        /// <summary>
+        /// This runs on the driver's read callback and feeds the bytes into the single UpdateClass
+        /// state machine.
+        /// </summary>
+        private static void BTCOM_OnSerPortDataReceived(object sender, EventArgs e, UInt32 dwRet, byte[] cBuf)
+        {
+            UpdateClass.getInstance().Check_Protocol(cBuf);
+        }
+
+
+        public static void Send(string strDate)
+        {
+            USBConnect.Write(strDate);
+        }
+
+
+    }
+}
