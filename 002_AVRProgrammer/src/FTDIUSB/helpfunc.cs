@@ -4,13 +4,13 @@ namespace FTDIUSB
 	using System.Text;
 
 
-	class helpfunc
+	static class helpfunc
 	{	
-		public static String ByteArrayToString(byte[] abyte){
+		public static String ByteArrayToString(this byte[] abyte){
 			// Default is the system ANSI code page despite the ASCIIEncoding prefix.
 			return ASCIIEncoding.Default.GetString(abyte);
 		}
-		public static byte[] StringToByteArray(String str){
+		public static byte[] StringToByteArray(this String str){
 			return ASCIIEncoding.Default.GetBytes(str);
 		}		
 	}
