@@ -353,9 +353,9 @@ namespace FTDIUSB
             if (m_hPort == 0)
             {
                 System.Text.ASCIIEncoding asciiEncoding = new System.Text.ASCIIEncoding();
-                // FT_OpenEx expects a NUL-terminated C string. GetBytes adds no terminator, so the
-                // serial number is passed without one.
-                byte[] btstrSerialNumber = asciiEncoding.GetBytes(strSerialNumber);
+                // FT_OpenEx expects a NUL-terminated C string. GetBytes adds no terminator, so one
+                // is appended to the serial number.
+                byte[] btstrSerialNumber = asciiEncoding.GetBytes(strSerialNumber + "\0");
                 fixed (void* pDevNum = btstrSerialNumber)
                 {
                     ftRet = FT_OpenEx((void*)pDevNum, dwFlags, ref m_hPort);
