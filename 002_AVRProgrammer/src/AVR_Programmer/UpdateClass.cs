@@ -99,6 +99,7 @@ namespace AVR_Programmer
             {
                 Console.WriteLine(e.Message);
             }
+            UpdateCOM.DisConnect();
         }
 
         public static string aByteToStr(byte[] abyte, int index, int size)
