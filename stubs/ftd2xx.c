@@ -1,0 +1,238 @@
+/* Stand-in for the FTDI D2XX driver (FTD2XX.dll) and the device behind it, built as libFTD2XX.so,
+ * which Mono loads for DllImport("FTD2XX.dll"). It simulates one attached FT232R with serial number
+ * FT000001, wired to the robot's AVR: 32 KiB of flash, boot section from 0x7000. The application
+ * listens at 9600 baud and enters the bootloader on "GU;"; the bootloader listens at 57600 baud.
+ * Every answer is computed from what the program writes. When the environment variable
+ * FTD2XX_FLASH names a file, FT_Close writes the whole flash image there. */
+#include <pthread.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+
+typedef unsigned int DWORD;
+
+enum { FT_OK, FT_INVALID_HANDLE, FT_DEVICE_NOT_FOUND };
+
+#define FT_OPEN_BY_SERIAL_NUMBER 1
+#define FT_PURGE_RX 1
+#define SERIAL_NUMBER "FT000001"
+#define HANDLE 0x232
+#define APP_BAUD 9600
+#define BOOT_BAUD 57600
+#define FLASH_SIZE 0x8000
+#define BOOT_START 0x7000
+
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+static int is_open;
+static DWORD baud_rate;
+static unsigned char rx_queue[4096];
+static DWORD rx_count;
+
+static unsigned char flash[FLASH_SIZE];
+static int in_bootloader;
+static char wake[3];
+static char line[2 * (5 + 255)];
+static int line_length = -1; /* -1 while no line is being received */
+
+static int valid(DWORD handle)
+{
+    return is_open && handle == HANDLE;
+}
+
+static void reply(char c)
+{
+    if (rx_count < sizeof rx_queue)
+        rx_queue[rx_count++] = (unsigned char)c;
+}
+
+static int hex_digit(char c)
+{
+    if (c >= '0' && c <= '9') return c - '0';
+    if (c >= 'A' && c <= 'F') return c - 'A' + 10;
+    if (c >= 'a' && c <= 'f') return c - 'a' + 10;
+    return -1;
+}
+
+/* Checks one Intel HEX record (the text after ':') and answers with the bootloader's status byte. */
+static char check_record(void)
+{
+    unsigned char record[5 + 255];
+    int count = 0, sum = 0, i;
+
+    if (line_length > (int)sizeof line || line_length % 2)
+        return 'E';
+    for (i = 0; i < line_length; i += 2) {
+        int high = hex_digit(line[i]), low = hex_digit(line[i + 1]);
+        if (high < 0 || low < 0)
+            return 'E';
+        record[count] = (unsigned char)(high << 4 | low);
+        sum += record[count++];
+    }
+    if (count < 5 || count != record[0] + 5)
+        return 'E';
+    if (sum & 0xFF)
+        return 'C';
+    if (record[3] == 1)
+        return '*';
+    if (record[3] != 0)
+        return 'E';
+    i = record[1] << 8 | record[2];
+    if (i + record[0] > BOOT_START)
+        return 'F';
+    memcpy(flash + i, record + 4, record[0]);
+    return '.';
+}
+
+/* One byte that reaches the AVR over the line. */
+static void robot_receive(char c)
+{
+    if (!in_bootloader) {
+        memmove(wake, wake + 1, 2);
+        wake[2] = c;
+        in_bootloader = memcmp(wake, "GU;", 3) == 0;
+        return;
+    }
+    if (line_length >= 0) {
+        if (c != '\n') {
+            if (line_length < (int)sizeof line)
+                line[line_length] = c;
+            line_length++;
+            return;
+        }
+        reply(check_record());
+        reply('D');
+        line_length = -1;
+        return;
+    }
+    switch (c) {
+    case 'b': reply('B'); break;
+    case 'u': memset(flash, 0xFF, sizeof flash); reply('U'); break;
+    case ':': line_length = 0; break;
+    case 'x': in_bootloader = 0; memset(wake, 0, sizeof wake); break;
+    }
+}
+
+int FT_OpenEx(void *arg, DWORD flags, DWORD *handle)
+{
+    int status = FT_DEVICE_NOT_FOUND;
+    pthread_mutex_lock(&lock);
+    if (flags == FT_OPEN_BY_SERIAL_NUMBER && strcmp((const char *)arg, SERIAL_NUMBER) == 0) {
+        is_open = 1;
+        *handle = HANDLE;
+        status = FT_OK;
+    }
+    pthread_mutex_unlock(&lock);
+    return status;
+}
+
+int FT_Close(DWORD handle)
+{
+    int status = FT_INVALID_HANDLE;
+    const char *image = getenv("FTD2XX_FLASH");
+    pthread_mutex_lock(&lock);
+    if (valid(handle)) {
+        FILE *file = image ? fopen(image, "wb") : NULL;
+        if (file) {
+            fwrite(flash, 1, sizeof flash, file);
+            fclose(file);
+        }
+        is_open = 0;
+        status = FT_OK;
+    }
+    pthread_mutex_unlock(&lock);
+    return status;
+}
+
+int FT_SetBaudRate(DWORD handle, DWORD baud)
+{
+    int status = FT_INVALID_HANDLE;
+    pthread_mutex_lock(&lock);
+    if (valid(handle)) {
+        baud_rate = baud;
+        status = FT_OK;
+    }
+    pthread_mutex_unlock(&lock);
+    return status;
+}
+
+int FT_Purge(DWORD handle, DWORD mask)
+{
+    int status = FT_INVALID_HANDLE;
+    pthread_mutex_lock(&lock);
+    if (valid(handle)) {
+        if (mask & FT_PURGE_RX)
+            rx_count = 0;
+        status = FT_OK;
+    }
+    pthread_mutex_unlock(&lock);
+    return status;
+}
+
+static int check_handle(DWORD handle)
+{
+    int status;
+    pthread_mutex_lock(&lock);
+    status = valid(handle) ? FT_OK : FT_INVALID_HANDLE;
+    pthread_mutex_unlock(&lock);
+    return status;
+}
+
+int FT_SetDataCharacteristics(DWORD handle, unsigned char bits, unsigned char stop_bits, unsigned char parity)
+{
+    return check_handle(handle);
+}
+
+int FT_SetFlowControl(DWORD handle, unsigned short flow_control, unsigned char xon, unsigned char xoff)
+{
+    return check_handle(handle);
+}
+
+int FT_SetTimeouts(DWORD handle, DWORD read_timeout, DWORD write_timeout)
+{
+    return check_handle(handle);
+}
+
+int FT_GetQueueStatus(DWORD handle, DWORD *queued)
+{
+    int status = FT_INVALID_HANDLE;
+    pthread_mutex_lock(&lock);
+    if (valid(handle)) {
+        *queued = rx_count;
+        status = FT_OK;
+    }
+    pthread_mutex_unlock(&lock);
+    return status;
+}
+
+int FT_Read(DWORD handle, void *buffer, DWORD wanted, DWORD *read)
+{
+    int status = FT_INVALID_HANDLE;
+    pthread_mutex_lock(&lock);
+    if (valid(handle)) {
+        DWORD count = wanted < rx_count ? wanted : rx_count;
+        memcpy(buffer, rx_queue, count);
+        memmove(rx_queue, rx_queue + count, rx_count - count);
+        rx_count -= count;
+        *read = count;
+        status = FT_OK;
+    }
+    pthread_mutex_unlock(&lock);
+    return status;
+}
+
+/* Bytes sent at a baud rate other than the one the AVR listens at are lost, as on a real line. */
+int FT_Write(DWORD handle, void *buffer, DWORD count, DWORD *written)
+{
+    int status = FT_INVALID_HANDLE;
+    DWORD i;
+    pthread_mutex_lock(&lock);
+    if (valid(handle)) {
+        for (i = 0; i < count; i++)
+            if (baud_rate == (in_bootloader ? BOOT_BAUD : APP_BAUD))
+                robot_receive(((char *)buffer)[i]);
+        *written = count;
+        status = FT_OK;
+    }
+    pthread_mutex_unlock(&lock);
+    return status;
+}
