@@ -10,15 +10,27 @@ namespace AVR_Programmer.Tests
         static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
 
         // Starts the built program under mono as a user does, from the test output folder.
-        internal static Process Start(string file, string args)
+        // The FTD2XX stand-in writes its flash image to the file that FTD2XX_FLASH names.
+        internal static Process Start(string file, string args, string flashImage = "")
         {
             var start = new ProcessStartInfo(file, args)
             {
                 WorkingDirectory = Dir,
                 UseShellExecute = false,
+                RedirectStandardInput = true,
                 RedirectStandardOutput = true,
             };
+            start.EnvironmentVariables["FTD2XX_FLASH"] = flashImage;
             return Process.Start(start);
+        }
+
+        // Waits for the program to end; one that does not is killed, so that no run is left behind.
+        internal static bool Ends(Process program, int milliseconds)
+        {
+            if (program.WaitForExit(milliseconds))
+                return true;
+            program.Kill();
+            return false;
         }
 
         internal static Process Start(string args)
@@ -33,10 +45,10 @@ namespace AVR_Programmer.Tests
             {
                 // The message box blocks until it is closed; its OK button shows that it is up.
                 using (Process search = Start("xdotool", "search --sync --onlyvisible --name ^OK$"))
-                    Assert.True(search.WaitForExit(30000), "no message box");
+                    Assert.True(Ends(search, 30000), "no message box");
                 Assert.False(program.HasExited);
                 Start("xdotool", "key Return").WaitForExit();
-                Assert.True(program.WaitForExit(10000));
+                Assert.True(Ends(program, 10000));
                 Assert.Equal(1, program.ExitCode);
             }
         }
