@@ -210,7 +210,7 @@ namespace FTDIUSB
         };
 
         [DllImport("FTD2XX.dll", EntryPoint = "FT_GetDeviceInfoList")]
-        private static extern FT_STATUS GetDeviceInfoList([In, Out, MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct, SizeParamIndex = 1)] DeviceInformation[] pDest, out uint lpdwNumDevs);
+        private static extern FT_STATUS GetDeviceInfoList([In, Out, MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct)] DeviceInformation[] pDest, out uint lpdwNumDevs);
 
         [DllImport("FTD2XX.dll")]
         private static extern FT_STATUS FT_EE_Read(uint ftHandle, [In, Out, MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct, SizeParamIndex = 1)] ProgramData[] pData);
