@@ -3,7 +3,8 @@
  * FT000001, wired to the robot's AVR: 32 KiB of flash, boot section from 0x7000. The application
  * listens at 9600 baud and enters the bootloader on "GU;"; the bootloader listens at 57600 baud.
  * Every answer is computed from what the program writes. When the environment variable
- * FTD2XX_FLASH names a file, FT_Close writes the whole flash image there. */
+ * FTD2XX_FLASH names a file, FT_Close writes the whole flash image there.
+ * The stand-in's own library version is 1.2.0, given by FT_GetLibraryVersion as 0x00010200. */
 #include <pthread.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -16,6 +17,8 @@ enum { FT_OK, FT_INVALID_HANDLE, FT_DEVICE_NOT_FOUND };
 #define FT_OPEN_BY_SERIAL_NUMBER 1
 #define FT_PURGE_RX 1
 #define SERIAL_NUMBER "FT000001"
+#define DESCRIPTION "FT232R USB UART"
+#define LIBRARY_VERSION 0x00010200
 #define HANDLE 0x232
 #define APP_BAUD 9600
 #define BOOT_BAUD 57600
@@ -234,5 +237,53 @@ int FT_Write(DWORD handle, void *buffer, DWORD count, DWORD *written)
         status = FT_OK;
     }
     pthread_mutex_unlock(&lock);
+    return status;
+}
+
+/* One node of the device list, in the packed layout of FTDIClass.DeviceInformation. */
+struct device_information {
+    DWORD flags, type, id, location_id;
+    char serial_number[16];
+    char description[64];
+    DWORD handle;
+};
+
+int FT_CreateDeviceInfoList(DWORD *count)
+{
+    *count = 1;
+    return FT_OK;
+}
+
+int FT_GetDeviceInfoList(struct device_information *list, DWORD *count)
+{
+    pthread_mutex_lock(&lock);
+    memset(list, 0, sizeof *list);
+    list->flags = is_open;          /* bit 0: opened */
+    list->type = 5;                 /* FT232R */
+    list->id = 0x04036001;          /* vendor and product id */
+    strcpy(list->serial_number, SERIAL_NUMBER);
+    strcpy(list->description, DESCRIPTION);
+    list->handle = is_open ? HANDLE : 0;
+    *count = 1;
+    pthread_mutex_unlock(&lock);
+    return FT_OK;
+}
+
+int FT_GetLibraryVersion(DWORD *version)
+{
+    *version = LIBRARY_VERSION;
+    return FT_OK;
+}
+
+int FT_EE_ReadEx(DWORD handle, void *program_data, char *manufacturer, char *manufacturer_id,
+                 char *description, char *serial_number)
+{
+    int status = check_handle(handle);
+    if (status == FT_OK) {
+        strcpy(manufacturer, "FTDI");
+        strcpy(manufacturer_id, "FT");
+        strcpy(description, DESCRIPTION);
+        strcpy(serial_number, SERIAL_NUMBER);
+    }
     return status;
 }

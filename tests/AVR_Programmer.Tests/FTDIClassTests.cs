@@ -1,0 +1,36 @@
+using FTDIUSB;
+using Xunit;
+
+namespace AVR_Programmer.Tests
+{
+    // The FTDI wrapper's calls in this process, on the FTD2XX stand-in.
+    public class FTDIClassTests
+    {
+        [Fact]
+        public void WrapperCallsWorkOnTheStandIn()
+        {
+            FTDIClass ftdi = FTDIClass.Instance;
+            FTDIClass.DeviceInformation[] devices;
+            uint count;
+            Assert.True(ftdi.ListDevices(out devices, out count));
+            Assert.Equal(1u, count);
+            Assert.Equal("FT000001", devices[0].SerialNumber);
+            Assert.Equal("FT232R USB UART", devices[0].Description);
+            Assert.Equal("00.01.02.00", ftdi.getLibraryVersion());
+
+            Assert.True(ftdi.OpenDevice("FT000001"));
+            ftdi.setDeviceValues(9600, 8, 0, 0, 0, false);
+            ftdi.Write("GU;");
+            ftdi.setDeviceValues(57600, 8, 0, 0, 0, false);
+            ftdi.Write("b");
+            Assert.Equal(new[] { (byte)'B' }, ftdi.read(-1));
+            ftdi.readeeprom();
+            ftdi.CloseDevice();
+
+            string error = null;
+            ftdi.OnWriteError += (sender, e, code, message) => error = message;
+            Assert.Equal(0, ftdi.Write("b"));
+            Assert.NotNull(error);
+        }
+    }
+}
