@@ -37,9 +37,18 @@ static char wake[3];
 static char line[2 * (5 + 255)];
 static int line_length = -1; /* -1 while no line is being received */
 
-static int valid(DWORD handle)
+/* Every call on a handle takes the lock with lock_device, which tells whether the handle is the
+ * open device's, and gives it back with unlock_with. */
+static int lock_device(DWORD handle)
 {
-    return is_open && handle == HANDLE;
+    pthread_mutex_lock(&lock);
+    return is_open && handle == HANDLE ? FT_OK : FT_INVALID_HANDLE;
+}
+
+static int unlock_with(int status)
+{
+    pthread_mutex_unlock(&lock);
+    return status;
 }
 
 static void reply(char c)
@@ -130,114 +139,83 @@ int FT_OpenEx(void *arg, DWORD flags, DWORD *handle)
 
 int FT_Close(DWORD handle)
 {
-    int status = FT_INVALID_HANDLE;
     const char *image = getenv("FTD2XX_FLASH");
-    pthread_mutex_lock(&lock);
-    if (valid(handle)) {
+    int status = lock_device(handle);
+    if (status == FT_OK) {
         FILE *file = image ? fopen(image, "wb") : NULL;
         if (file) {
             fwrite(flash, 1, sizeof flash, file);
             fclose(file);
         }
         is_open = 0;
-        status = FT_OK;
     }
-    pthread_mutex_unlock(&lock);
-    return status;
+    return unlock_with(status);
 }
 
 int FT_SetBaudRate(DWORD handle, DWORD baud)
 {
-    int status = FT_INVALID_HANDLE;
-    pthread_mutex_lock(&lock);
-    if (valid(handle)) {
+    int status = lock_device(handle);
+    if (status == FT_OK)
         baud_rate = baud;
-        status = FT_OK;
-    }
-    pthread_mutex_unlock(&lock);
-    return status;
+    return unlock_with(status);
 }
 
 int FT_Purge(DWORD handle, DWORD mask)
 {
-    int status = FT_INVALID_HANDLE;
-    pthread_mutex_lock(&lock);
-    if (valid(handle)) {
-        if (mask & FT_PURGE_RX)
-            rx_count = 0;
-        status = FT_OK;
-    }
-    pthread_mutex_unlock(&lock);
-    return status;
-}
-
-static int check_handle(DWORD handle)
-{
-    int status;
-    pthread_mutex_lock(&lock);
-    status = valid(handle) ? FT_OK : FT_INVALID_HANDLE;
-    pthread_mutex_unlock(&lock);
-    return status;
+    int status = lock_device(handle);
+    if (status == FT_OK && (mask & FT_PURGE_RX))
+        rx_count = 0;
+    return unlock_with(status);
 }
 
 int FT_SetDataCharacteristics(DWORD handle, unsigned char bits, unsigned char stop_bits, unsigned char parity)
 {
-    return check_handle(handle);
+    return unlock_with(lock_device(handle));
 }
 
 int FT_SetFlowControl(DWORD handle, unsigned short flow_control, unsigned char xon, unsigned char xoff)
 {
-    return check_handle(handle);
+    return unlock_with(lock_device(handle));
 }
 
 int FT_SetTimeouts(DWORD handle, DWORD read_timeout, DWORD write_timeout)
 {
-    return check_handle(handle);
+    return unlock_with(lock_device(handle));
 }
 
 int FT_GetQueueStatus(DWORD handle, DWORD *queued)
 {
-    int status = FT_INVALID_HANDLE;
-    pthread_mutex_lock(&lock);
-    if (valid(handle)) {
+    int status = lock_device(handle);
+    if (status == FT_OK)
         *queued = rx_count;
-        status = FT_OK;
-    }
-    pthread_mutex_unlock(&lock);
-    return status;
+    return unlock_with(status);
 }
 
 int FT_Read(DWORD handle, void *buffer, DWORD wanted, DWORD *read)
 {
-    int status = FT_INVALID_HANDLE;
-    pthread_mutex_lock(&lock);
-    if (valid(handle)) {
+    int status = lock_device(handle);
+    if (status == FT_OK) {
         DWORD count = wanted < rx_count ? wanted : rx_count;
         memcpy(buffer, rx_queue, count);
         memmove(rx_queue, rx_queue + count, rx_count - count);
         rx_count -= count;
         *read = count;
-        status = FT_OK;
     }
-    pthread_mutex_unlock(&lock);
-    return status;
+    return unlock_with(status);
 }
 
 /* Bytes sent at a baud rate other than the one the AVR listens at are lost, as on a real line. */
 int FT_Write(DWORD handle, void *buffer, DWORD count, DWORD *written)
 {
-    int status = FT_INVALID_HANDLE;
     DWORD i;
-    pthread_mutex_lock(&lock);
-    if (valid(handle)) {
+    int status = lock_device(handle);
+    if (status == FT_OK) {
         for (i = 0; i < count; i++)
             if (baud_rate == (in_bootloader ? BOOT_BAUD : APP_BAUD))
                 robot_receive(((char *)buffer)[i]);
         *written = count;
-        status = FT_OK;
     }
-    pthread_mutex_unlock(&lock);
-    return status;
+    return unlock_with(status);
 }
 
 /* One node of the device list, in the packed layout of FTDIClass.DeviceInformation. */
@@ -278,12 +256,12 @@ int FT_GetLibraryVersion(DWORD *version)
 int FT_EE_ReadEx(DWORD handle, void *program_data, char *manufacturer, char *manufacturer_id,
                  char *description, char *serial_number)
 {
-    int status = check_handle(handle);
+    int status = lock_device(handle);
     if (status == FT_OK) {
         strcpy(manufacturer, "FTDI");
         strcpy(manufacturer_id, "FT");
         strcpy(description, DESCRIPTION);
         strcpy(serial_number, SERIAL_NUMBER);
     }
-    return status;
+    return unlock_with(status);
 }
