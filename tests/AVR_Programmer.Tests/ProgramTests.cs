@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using Xunit;
 
 namespace AVR_Programmer.Tests
@@ -9,8 +8,8 @@ namespace AVR_Programmer.Tests
     {
         static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
 
-        // Starts the built program under mono as a user does, from the test output folder.
-        // The FTD2XX stand-in writes its flash image to the file that FTD2XX_FLASH names.
+        // Starts a command in the test output folder, where the built program and the FTD2XX
+        // stand-in lie. The stand-in writes its flash image to the file that FTD2XX_FLASH names.
         internal static Process Start(string file, string args, string flashImage = "")
         {
             var start = new ProcessStartInfo(file, args)
@@ -24,6 +23,12 @@ namespace AVR_Programmer.Tests
             return Process.Start(start);
         }
 
+        // Starts the built program under mono as a user does.
+        internal static Process Start(string args)
+        {
+            return Start("mono", "AVR_Programmer.exe " + args);
+        }
+
         // Waits for the program to end; one that does not is killed, so that no run is left behind.
         internal static bool Ends(Process program, int milliseconds)
         {
@@ -31,11 +36,6 @@ namespace AVR_Programmer.Tests
                 return true;
             program.Kill();
             return false;
-        }
-
-        internal static Process Start(string args)
-        {
-            return Start("mono", "AVR_Programmer.exe " + args);
         }
 
         [Fact]
