@@ -69,7 +69,7 @@ static int hex_digit(char c)
 static char check_record(void)
 {
     unsigned char record[5 + 255];
-    int count = 0, sum = 0, i;
+    int count = 0, sum = 0, address, i;
 
     if (line_length > (int)sizeof line || line_length % 2)
         return 'E';
@@ -88,10 +88,10 @@ static char check_record(void)
         return '*';
     if (record[3] != 0)
         return 'E';
-    i = record[1] << 8 | record[2];
-    if (i + record[0] > BOOT_START)
+    address = record[1] << 8 | record[2];
+    if (address + record[0] > BOOT_START)
         return 'F';
-    memcpy(flash + i, record + 4, record[0]);
+    memcpy(flash + address, record + 4, record[0]);
     return '.';
 }
 
