@@ -1,3 +1,4 @@
+using System.Threading;
 using FTDIUSB;
 using Xunit;
 
@@ -31,6 +32,26 @@ namespace AVR_Programmer.Tests
             ftdi.OnWriteError += (sender, e, code, message) => error = message;
             Assert.Equal(0, ftdi.Write("b"));
             Assert.NotNull(error);
+        }
+
+        [Fact]
+        public void TurningTheReaderOffStopsEveryReader()
+        {
+            FTDIClass ftdi = FTDIClass.Instance;
+            Assert.True(ftdi.OpenDevice("FT000001"));
+            ftdi.setDeviceValues(9600, 8, 0, 0, 0, false);
+            ftdi.Write("GU;");
+            ftdi.setDeviceValues(57600, 8, 0, 0, 0, true);
+            ftdi.setDeviceValues(57600, 8, 0, 0, 0, true);
+            // The reader now sleeps between its polls.
+            Thread.Sleep(100);
+            ftdi.setDeviceValues(57600, 8, 0, 0, 0, false);
+            Thread.Sleep(100);
+            ftdi.Write("b");
+            Thread.Sleep(200);
+            // A reader left running would have taken the answer.
+            Assert.Equal(new[] { (byte)'B' }, ftdi.read(-1));
+            ftdi.CloseDevice();
         }
     }
 }

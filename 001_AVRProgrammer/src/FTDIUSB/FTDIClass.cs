@@ -413,15 +413,21 @@ namespace FTDIUSB
             FT_Purge(m_hPort, (FT_PURGE_RX | FT_PURGE_TX));
             FT_SetTimeouts(m_hPort, 3000, 3000);
 
-            // Each true call starts another reader thread. Only the most recent one is tracked in
-            // m_pThreadRead.
+            // Each true call stops the reader tracked in m_pThreadRead before it starts another, so
+            // only one thread reads.
             if (useThread)
             {
                 m_fContinue = true;
+                if (m_pThreadRead != null)
+                {
+                    m_pThreadRead.Abort();
+                    m_pThreadRead.Join(100);
+                }
                 m_pThreadRead = new Thread(ReadThread);
                 m_pThreadRead.Start();
             }
-            else if (m_pThreadRead != null && m_pThreadRead.ThreadState == System.Threading.ThreadState.Running)
+            // The reader spends most of its time asleep between polls, so any live reader is stopped.
+            else if (m_pThreadRead != null && m_pThreadRead.IsAlive)
             {
                 m_fContinue = false;
                 m_pThreadRead.Abort();
