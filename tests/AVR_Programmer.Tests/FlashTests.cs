@@ -68,13 +68,14 @@ namespace AVR_Programmer.Tests
         }
 
         [Fact]
-        public void EscapeEndsTheWaitForAMissingDevice()
+        public void EscapeEndsTheRun()
         {
-            string file = Path.Combine("data", "example.hex");
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, Enumerable.Repeat(":0000000000", 5000));
             // script gives the program a terminal, so that Escape reaches its console.
-            using (Process program = ProgramTests.Start("script", "-qec \"mono AVR_Programmer.exe -p FT999999 -f " + file + "\" /dev/null"))
+            using (Process program = ProgramTests.Start("script", "-qec \"mono AVR_Programmer.exe -p FT000001 -f " + file + "\" /dev/null"))
             {
-                Assert.False(program.WaitForExit(4000), "the program did not wait for the device");
+                Assert.False(program.WaitForExit(4000), "the run ended before Escape");
                 program.StandardInput.Write("\x1b");
                 program.StandardInput.Flush();
                 Assert.True(ProgramTests.Ends(program, 10000), "Escape did not end the run");

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using Xunit;
 
 namespace AVR_Programmer.Tests
@@ -63,6 +64,21 @@ namespace AVR_Programmer.Tests
                 Assert.Contains("HEx-File missing.hex nicht gefunden!", output);
                 Assert.Equal(2, program.ExitCode);
             }
+        }
+
+        [Fact]
+        public void DeviceThatDoesNotOpenExitsWith1()
+        {
+            // A serial number that no adapter has, and a folder without the FTD2XX driver.
+            string noDriver = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            File.Copy(Path.Combine(Dir, "AVR_Programmer.exe"), Path.Combine(noDriver, "AVR_Programmer.exe"));
+            string hex = " -f " + Path.Combine("data", "example.hex");
+            foreach (string args in new[] { "AVR_Programmer.exe -p FT999999" + hex, Path.Combine(noDriver, "AVR_Programmer.exe") + " -p FT000001" + hex })
+                using (Process program = Start("mono", args))
+                {
+                    Assert.True(Ends(program, 10000), "the run did not end");
+                    Assert.Equal(1, program.ExitCode);
+                }
         }
     }
 }

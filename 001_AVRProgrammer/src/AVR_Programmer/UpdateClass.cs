@@ -96,6 +96,7 @@ namespace AVR_Programmer
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                Environment.ExitCode = 1;
             }
         }
 

@@ -36,7 +36,7 @@ namespace AVR_Programmer
                 return;
             }
             // Exit code 0 is set before the flash run so that the error cases in UpdateClass can
-            // overwrite it with 2, 4, 5 or 6.
+            // overwrite it with 1, 4, 5 or 6.
             Environment.ExitCode = 0;
             if (!File.Exists(hexfile.Value.ToString()))
             {
@@ -57,13 +57,14 @@ namespace AVR_Programmer
                 Console.WriteLine("Bitte Warten, es wird versucht eine Verbindung her zu stellen");
                 // Wait 500ms before changing baudrate
                 Thread.Sleep(500);
-                // This blocks until the update ends or Escape is pressed; exceptions here are only
-                // printed, so the exit code keeps its last value.
+                // This blocks until the update ends or Escape is pressed; exceptions are printed
+                // and end the run with exit code 1.
                 UpdateClass.getInstance().Connect(port.Value.ToString(), 57600);
             }
             catch (Exception e)
             {
                 Console.WriteLine(e);
+                Environment.ExitCode = 1;
             }
 
         }

@@ -24,8 +24,8 @@ namespace AVR_Programmer
         }
 
         /// <summary>
-        /// Port open errors are only printed, and the read handler is still attached, so a failed
-        /// open leaves the caller polling with no replies.
+        /// Port open errors are printed, and a port that is still not open afterwards ends the
+        /// update with an exception.
         /// </summary>
         public static void Connect(string strPort, uint baudrate)
         {
@@ -39,6 +39,8 @@ namespace AVR_Programmer
             {
                 Console.WriteLine(e);
             }
+            if (!USBConnect.Connected)
+                throw new Exception("Error opening port " + strPort);
             // Each call adds another handler, so calling Connect twice would pass every received
             // buffer to Check_Protocol twice.
             USBConnect.OnRead += new FTDIClass.OnReadEventHandler(BTCOM_OnSerPortDataReceived);

@@ -98,6 +98,7 @@ namespace AVR_Programmer
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                Environment.ExitCode = 1;
             }
             UpdateCOM.DisConnect();
         }
