@@ -253,6 +253,7 @@ namespace AVR_Programmer
                                 // Exit codes are 4 for a general error, 5 for a checksum error and
                                 // 6 for a write into the boot area.
                                 Environment.ExitCode = 4;
+                                running = false;
                                 break;
 
                             case 'C':
@@ -260,6 +261,7 @@ namespace AVR_Programmer
                                 Console.Write("\nChecksum Error, restart Update: ");
                                 GUI_Output("\nChecksum Error, restart Update: ");
                                 Environment.ExitCode = 5;
+                                running = false;
                                 break;
 
                             case 'F':
@@ -267,6 +269,7 @@ namespace AVR_Programmer
                                 Console.Write("\nError, es wurde versucht den Bootbereich zu Überschrieben: ");
                                 GUI_Output("\nError, es wurde versucht den Bootbereich zu Überschrieben: ");
                                 Environment.ExitCode = 6;
+                                running = false;
                                 break;
 
                             // Each '.' acknowledges the previous line and is answered with the
@@ -298,7 +301,8 @@ namespace AVR_Programmer
                         break;
 
                     // Reached after an error code or the end of the file. The next byte received
-                    // prints the time and releases the wait loop in Connect.
+                    // prints the time and, after the end of the file, releases the wait loop in
+                    // Connect; an error has released it already.
                     case eUpdate_Protocol.PROGRAM_END:
                         eventTime = stopWatch.Elapsed;
                         Console.WriteLine("time used: " + string.Format("{0:00}:{1:00}.{2:00}", eventTime.Minutes, eventTime.Seconds, eventTime.Milliseconds / 10));

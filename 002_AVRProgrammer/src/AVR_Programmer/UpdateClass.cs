@@ -230,16 +230,19 @@ namespace AVR_Programmer
                                  Update_Statecounter = eUpdate_Protocol.PROGRAM_END;
                                  Console.Write("\nError, restart Update: ");
                                  Environment.ExitCode = 4;
+                                 running = false;
                                  break;
                             case 'C':
                                  Update_Statecounter = eUpdate_Protocol.PROGRAM_END;
                                  Console.Write("\nChecksum Error, restart Update: ");
                                  Environment.ExitCode = 5;
+                                 running = false;
                                  break;
                             case 'F':
                                  Update_Statecounter = eUpdate_Protocol.PROGRAM_END;
                                  Console.Write("\nError, es wurde versucht den Bootbereich zu Überschrieben: ");
                                  Environment.ExitCode = 6;
+                                 running = false;
                                  break;
                             case '.': // get next row
                                  // The mask is applied before the write, so the first spinner
@@ -268,7 +271,8 @@ namespace AVR_Programmer
                         break;
                     case eUpdate_Protocol.PROGRAM_END:
                         // The time is reported on the first byte that arrives after an error or
-                        // end of file, not when the state changed.
+                        // end of file, not when the state changed. An error has already ended the
+                        // loop, so after one the time shows only if a byte comes before the close.
                         ts = stopWatch.Elapsed;
                         Console.WriteLine("time used: " + String.Format("{0:00}:{1:00}.{2:00}", ts.Minutes, ts.Seconds, ts.Milliseconds / 10));
                         Update_Statecounter = eUpdate_Protocol.PROGRAM_IDLE;
