@@ -50,7 +50,7 @@ namespace AVR_Programmer
                 // before the device is woken.
                 UpdateClass.getInstance().openFile(hexfile.Value.ToString());
                 USBConnect.OpenDevice(port.Value.ToString());
-                USBConnect.setDeviceValues(9600, 8, 0, 0, 0, false);
+                USBConnect.setDeviceValues(FTDIClass.FT_BAUD_9600, FTDIClass.FT_BITS_8, FTDIClass.FT_STOP_BITS_1, FTDIClass.FT_PARITY_NONE, FTDIClass.FT_FLOW_NONE, false);
                 // This "GU;" wakes the device at 9600 baud; the bootloader handshake then runs at
                 // 57600 on the same port.
                 USBConnect.Write("GU;");
@@ -59,7 +59,7 @@ namespace AVR_Programmer
                 Thread.Sleep(500);
                 // This blocks until the update ends or Escape is pressed; exceptions are printed
                 // and end the run with exit code 1.
-                UpdateClass.getInstance().Connect(port.Value.ToString(), 57600);
+                UpdateClass.getInstance().Connect(port.Value.ToString(), FTDIClass.FT_BAUD_57600);
             }
             catch (Exception e)
             {

@@ -33,7 +33,7 @@ namespace AVR_Programmer
             try
             {
                 USBConnect.OpenDevice(strPort);
-                USBConnect.setDeviceValues(baudrate, 8, 0, 0, 0, true);
+                USBConnect.setDeviceValues(baudrate, FTDIClass.FT_BITS_8, FTDIClass.FT_STOP_BITS_1, FTDIClass.FT_PARITY_NONE, FTDIClass.FT_FLOW_NONE, true);
             }
             catch (Exception e)
             {
