@@ -311,7 +311,7 @@ namespace FTDIUSB
 
                         fixed (byte* pointer = cBuf)
                         {
-                            ftRet = FT_Read(m_hPort, (void*)pointer, nBuf, ref cbRead);
+                            ftRet = FT_Read(m_hPort, pointer, nBuf, ref cbRead);
                         }
 
 
@@ -335,9 +335,6 @@ namespace FTDIUSB
             {
                 return;
             }
-            finally
-            {
-            }
         }
 
         /// <summary>
@@ -352,13 +349,12 @@ namespace FTDIUSB
 
             if (m_hPort == 0)
             {
-                System.Text.ASCIIEncoding asciiEncoding = new System.Text.ASCIIEncoding();
                 // FT_OpenEx expects a NUL-terminated C string. GetBytes adds no terminator, so one
                 // is appended to the serial number.
-                byte[] btstrSerialNumber = asciiEncoding.GetBytes(strSerialNumber + "\0");
+                byte[] btstrSerialNumber = Encoding.ASCII.GetBytes(strSerialNumber + "\0");
                 fixed (void* pDevNum = btstrSerialNumber)
                 {
-                    ftRet = FT_OpenEx((void*)pDevNum, dwFlags, ref m_hPort);
+                    ftRet = FT_OpenEx(pDevNum, dwFlags, ref m_hPort);
                 }
                 // Failure resets the handle to zero so that Connected stays false and every other
                 // method treats the device as closed.
@@ -501,7 +497,7 @@ namespace FTDIUSB
 
             fixed (byte* pointer = cBuf)
             {
-                ftRet = FT_Write(m_hPort, (void*)pointer, (uint)nCount, ref cbWritten);
+                ftRet = FT_Write(m_hPort, pointer, (uint)nCount, ref cbWritten);
             }
 
             if (ftRet != FT_STATUS.FT_OK)
@@ -541,9 +537,9 @@ namespace FTDIUSB
                 fixed (byte* pointer = cBuf)
                 {
                     if (nCount != -1)
-                        ftRet = FT_Read(m_hPort, (void*)pointer, (uint)nCount, ref cbRead);
+                        ftRet = FT_Read(m_hPort, pointer, (uint)nCount, ref cbRead);
                     else
-                        ftRet = FT_Read(m_hPort, (void*)pointer, nBuf, ref cbRead);
+                        ftRet = FT_Read(m_hPort, pointer, nBuf, ref cbRead);
                 }
                 if ((ftRet == FT_STATUS.FT_OK) && (cbRead > 0))
                 {
