@@ -61,9 +61,9 @@ namespace AVR_Programmer
         }
 
 
-        public static void Send(string strDate)
+        public static void Send(string strData)
         {
-            USBConnect.Write(strDate);
+            USBConnect.Write(strData);
         }
 
 

@@ -135,18 +135,18 @@ namespace AVR_Programmer
         private byte[] convert()
         {
             byte[] databyte = new byte[22];
-            string tmp = stream.ReadLine();
-            if (!String.IsNullOrEmpty(tmp))
+            string line = stream.ReadLine();
+            if (!String.IsNullOrEmpty(line))
             {
                 // The line is assumed to start with ':' followed by hex pairs, so 2n+1 characters
                 // give n data bytes. For ":0A" (length 3) the array holds one byte and the
                 // trailing '\n' write at index 1 goes past its end.
-                databyte = new byte[tmp.Length/2];
+                databyte = new byte[line.Length/2];
                 databyte[0] = Convert.ToByte(':');
                 int i = 1;
-                for (; i * 2 < tmp.Length; i++)
+                for (; i * 2 < line.Length; i++)
                 {
-                    databyte[i] = Convert.ToByte(tmp.Substring(i * 2 - 1, 2), 16);
+                    databyte[i] = Convert.ToByte(line.Substring(i * 2 - 1, 2), 16);
                 }
                 databyte[i] = Convert.ToByte('\n');
             }
@@ -162,7 +162,7 @@ namespace AVR_Programmer
         private byte[] asciihex2byte(string hexText)
         {
             byte[] dataByte = null;
-            string sTmp = null;
+            string hexPair = null;
             if(!String.IsNullOrEmpty(hexText))
             {
                 int dwLen = hexText.Length / 2;
@@ -170,9 +170,9 @@ namespace AVR_Programmer
                 int dwPos = 0;
                 for (int i = 0; i < dwLen; i++)
                 {
-                    sTmp = hexText.Substring(dwPos, 2);
+                    hexPair = hexText.Substring(dwPos, 2);
                     dwPos = dwPos + 2;
-                    dataByte[i] = Convert.ToByte(sTmp, 16);
+                    dataByte[i] = Convert.ToByte(hexPair, 16);
                 }
             }
             return dataByte;
@@ -182,10 +182,10 @@ namespace AVR_Programmer
         {
             // Lines are sent as raw text with a separate newline; one line is sent per '.'
             // acknowledgement, so the device paces the transfer.
-            string tmp = stream.ReadLine();
-            if (!String.IsNullOrEmpty(tmp))
+            string line = stream.ReadLine();
+            if (!String.IsNullOrEmpty(line))
             {
-                UpdateCOM.Send(tmp);
+                UpdateCOM.Send(line);
                 UpdateCOM.Send("\n");
             }
             else

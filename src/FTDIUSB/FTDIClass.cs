@@ -235,9 +235,9 @@ namespace FTDIUSB
         /// </summary>
         public string getLibraryVersion()
         {
-            SampleUnion sLib = new SampleUnion();
+            VersionUnion sLib = new VersionUnion();
             FT_GetLibraryVersion(out sLib.uiDLLVersion);
-            return string.Format("{0:X2}.{1:X2}.{2:X2}.{3:X2}", sLib.Flag1, sLib.Flag2, sLib.Flag3, sLib.Flag4);
+            return string.Format("{0:X2}.{1:X2}.{2:X2}.{3:X2}", sLib.Byte3, sLib.Byte2, sLib.Byte1, sLib.Byte0);
         }
 
         public static FTDIClass Instance
@@ -558,18 +558,18 @@ namespace FTDIUSB
         /// Object used to hold Version Number
         /// </summary>
         [StructLayout(LayoutKind.Explicit)]
-        public struct SampleUnion
+        public struct VersionUnion
         {
             [FieldOffset(0)]
             public uint uiDLLVersion;
             [FieldOffset(3)]
-            public byte Flag1;
+            public byte Byte3;
             [FieldOffset(2)]
-            public byte Flag2;
+            public byte Byte2;
             [FieldOffset(1)]
-            public byte Flag3;
+            public byte Byte1;
             [FieldOffset(0)]
-            public byte Flag4;
+            public byte Byte0;
 
         }
 
