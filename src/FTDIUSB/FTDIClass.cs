@@ -414,11 +414,7 @@ namespace FTDIUSB
             if (useThread)
             {
                 m_fContinue = true;
-                if (m_pThreadRead != null)
-                {
-                    m_pThreadRead.Abort();
-                    m_pThreadRead.Join(100);
-                }
+                StopReadThread();
                 m_pThreadRead = new Thread(ReadThread);
                 m_pThreadRead.Start();
             }
@@ -432,6 +428,18 @@ namespace FTDIUSB
         }
 
         /// <summary>
+        /// Stops the reader tracked in m_pThreadRead. Join waits at most 100 ms.
+        /// </summary>
+        void StopReadThread()
+        {
+            if (m_pThreadRead != null)
+            {
+                m_pThreadRead.Abort();
+                m_pThreadRead.Join(100);
+            }
+        }
+
+        /// <summary>
         /// Close Device
         /// </summary>
         public void CloseDevice()
@@ -441,13 +449,9 @@ namespace FTDIUSB
                 // The pause gives pending writes and the reader a moment to drain before the
                 // handle goes away.
                 Thread.Sleep(200);
-                if (m_pThreadRead != null)
-                {
-                    // The reader is stopped before FT_Close so it never calls FT_Read on a closed
-                    // handle. Join waits at most 100 ms.
-                    m_pThreadRead.Abort();
-                    m_pThreadRead.Join(100);
-                }
+                // The reader is stopped before FT_Close so it never calls FT_Read on a closed
+                // handle.
+                StopReadThread();
                 FT_Close(m_hPort);
                 m_hPort = 0;
             }
